@@ -5,6 +5,7 @@ namespace AntiMateriel
 {
 	public partial class ProjectileProperties : Verse.ProjectileProperties
 	{
+		public int damageAmountAntiMateriel;
 	}
 	
 	public class Projectile_AM : Bullet
