@@ -259,7 +259,7 @@ select def).GetEnumerator())
                     {
                         def.canBeSpawningInventory = false;
                         def.destroyOnDrop = (this.removeInactive || previous.destroyOnDrop);
-                        def.isSaveable = (this.removeInactive || previous.isSaveable);
+                        def.isSaveable = (!this.removeInactive && previous.isSaveable);
                         def.menuHidden = (this.removeInactive || previous.menuHidden);
                         def.equipmentType = (this.removeInactive ? EquipmentType.None : previous.equipmentType);
                         if (this.removeInactive)
