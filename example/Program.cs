@@ -35,7 +35,7 @@ public static class Program
 	// Spawns the projectile, launches it at a cell and ticks the map until it has impacted (or for 1000 ticks).
 	public static void Fire(string defName, IntVec3 from, IntVec3 to)
 	{
-		var projectile = (Projectile)GenSpawn.Spawn(ThingMaker.MakeThing(ThingDef.Named(defName)), from);
+		var projectile = (Projectile)Spawn(defName, from.x, from.z);
 		projectile.Launch(null, from.ToVector3Shifted(), to);
 		for (int tick = 0; tick < 1000 && !projectile.Destroyed; tick++)
 			Find.Map.things.ToList().ForEach(thing => thing.Tick());
