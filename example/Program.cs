@@ -51,6 +51,9 @@ public static class Program
 		Event.current = new Event();
 	}
 
+	// The gun's recipe that its bench offers, if any.
+	public static RecipeDef BenchRecipe(ThingDef gun) => ThingDef.Named("TableMachining").AllRecipes.FirstOrDefault(recipe => recipe.defName == "Make_" + gun.defName);
+
 	// The GunModMCM menu as Community Core Library makes it from the mod's ModHelperDef.
 	public static MCMHost OpenMenu() => new MCMHost(DefDatabase<ModHelperDef>.GetNamed("GunModMCM").ModConfigurationMenus[0]);
 
@@ -112,8 +115,7 @@ public static class Program
 		category.childCategories.ForEach(PrintTree);
 		foreach (ThingDef gun in category.childThingDefs)
 		{
-			RecipeDef recipe = ThingDef.Named("TableMachining").AllRecipes.FirstOrDefault(r => r.defName == "Make_" + gun.defName);
-			Console.WriteLine($"{indent}  - {gun.LabelCap}: {recipe?.LabelCap ?? "no recipe"} at the machining table, {gun.tradeability}");
+			Console.WriteLine($"{indent}  - {gun.LabelCap}: {BenchRecipe(gun)?.LabelCap ?? "no recipe"} at the machining table, {gun.tradeability}");
 		}
 	}
 }

@@ -24,7 +24,7 @@ public class GunModTests
 		this.pistol = ThingDef.Named("Gun_Pistol");
 	}
 
-	private static bool Craftable(ThingDef gun) => ThingDef.Named("TableMachining").AllRecipes.Any(recipe => recipe.defName == "Make_" + gun.defName);
+	private static bool Craftable(ThingDef gun) => Program.BenchRecipe(gun) != null;
 
 	private TranslationOption Option(int index) => ((MCMInjectionSet_GunMod)this.menu.InjectionSet).keyedTranslationsFirstIsDefault[index];
 
