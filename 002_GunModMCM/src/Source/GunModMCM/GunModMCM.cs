@@ -48,16 +48,12 @@ namespace GunModMCM
         {
             if (shouldBeCategorized != InjectionManager.overallCategorization || initial)
             {
-                using (IEnumerator<ThingCategoryDef> enumerator = (from def in DefDatabase<ThingCategoryDef>.AllDefs
-where def.defName.Contains("GunModMCM_")
-select def).GetEnumerator())
+                foreach (ThingCategoryDef category in from def in DefDatabase<ThingCategoryDef>.AllDefs
+                                                      where def.defName.Contains("GunModMCM_")
+                                                      select def)
                 {
-                    while (enumerator.MoveNext())
-                    {
-                        ThingCategoryDef category = enumerator.Current;
-                        CategoryHandler.ChangeCategories(InjectionManager.weaponsRanged, category, shouldBeCategorized);
-                        InjectionManager.CacheCategoriesRecursive(category, shouldBeCategorized);
-                    }
+                    CategoryHandler.ChangeCategories(InjectionManager.weaponsRanged, category, shouldBeCategorized);
+                    InjectionManager.CacheCategoriesRecursive(category, shouldBeCategorized);
                 }
                 InjectionManager.weaponsRanged.treeNode.SetNestLevelRecursive(InjectionManager.weaponsRanged.treeNode.nestDepth + 1);
                 InjectionManager.overallCategorization = shouldBeCategorized;
@@ -66,15 +62,11 @@ select def).GetEnumerator())
 
         public static void ApplyTranslations(TranslationOption translationOption)
         {
-            using (IEnumerator<ThingDef> enumerator = (from def in DefDatabase<ThingDef>.AllDefs
-where Translator.CanTranslate(translationOption.prefix + def.defName)
-select def).GetEnumerator())
+            foreach (ThingDef thingDef in from def in DefDatabase<ThingDef>.AllDefs
+                                          where Translator.CanTranslate(translationOption.prefix + def.defName)
+                                          select def)
             {
-                while (enumerator.MoveNext())
-                {
-                    ThingDef thingDef = enumerator.Current;
-                    InjectionManager.UpdateLabel(thingDef, Translator.Translate(translationOption.prefix + thingDef.defName));
-                }
+                InjectionManager.UpdateLabel(thingDef, Translator.Translate(translationOption.prefix + thingDef.defName));
             }
         }
 
@@ -94,23 +86,15 @@ select def).GetEnumerator())
         {
             if (!InjectionManager.modsCategorized)
             {
-                using (IEnumerator<ThingDef> enumerator = (from def in DefDatabase<ThingDef>.AllDefs
-where !def.weaponTags.NullOrEmpty<string>() && def.weaponTags.Any((string tag) => tag.Contains("GunModMCM_"))
-select def).GetEnumerator())
+                foreach (ThingDef thingDef in from def in DefDatabase<ThingDef>.AllDefs
+                                              where !def.weaponTags.NullOrEmpty<string>() && def.weaponTags.Any((string tag) => tag.Contains("GunModMCM_"))
+                                              select def)
                 {
-                    while (enumerator.MoveNext())
+                    foreach (string categoryName in from tag in thingDef.weaponTags
+                                                    where tag.Contains("GunModMCM_")
+                                                    select tag.Substring(10))
                     {
-                        ThingDef thingDef = enumerator.Current;
-                        using (IEnumerator<string> enumerator2 = (from tag in thingDef.weaponTags
-where tag.Contains("GunModMCM_")
-select tag.Substring(10)).GetEnumerator())
-                        {
-                            while (enumerator2.MoveNext())
-                            {
-                                string categoryName = enumerator2.Current;
-                                CategoryHandler.AssociateDefAndCategory(thingDef, ThingCategoryDef.Named(categoryName));
-                            }
-                        }
+                        CategoryHandler.AssociateDefAndCategory(thingDef, ThingCategoryDef.Named(categoryName));
                     }
                 }
                 InjectionManager.modsCategorized = true;
@@ -211,67 +195,59 @@ select tag.Substring(10)).GetEnumerator())
 
         public void ApplyCraftability(bool shouldBeCraftable)
         {
-            using (IEnumerator<ThingDef> enumerator = (from def in this.Props.fixedIngredientFilter.AllowedThingDefs
-where !def.recipeMaker.recipeUsers.NullOrEmpty<ThingDef>()
-select def).GetEnumerator())
+            foreach (ThingDef def in from def in this.Props.fixedIngredientFilter.AllowedThingDefs
+                                     where !def.recipeMaker.recipeUsers.NullOrEmpty<ThingDef>()
+                                     select def)
             {
-                while (enumerator.MoveNext())
+                DefPreviousProperties previous = DefPropertyCaching.GetNamed(def.defName);
+                RecipeDef recipe = DefDatabase<RecipeDef>.GetNamed("Make_" + def.defName, false);
+                InjectionManager.UpdateLabel(recipe, Translator.Translate("RecipeMake", new object[]
                 {
-                    ThingDef def = enumerator.Current;
-                    DefPreviousProperties previous = DefPropertyCaching.GetNamed(def.defName);
-                    RecipeDef recipe = DefDatabase<RecipeDef>.GetNamed("Make_" + def.defName, false);
-                    InjectionManager.UpdateLabel(recipe, Translator.Translate("RecipeMake", new object[]
-                    {
-                        def.label
-                    }));
-                    recipe.recipeUsers.Clear();
-                    if (shouldBeCraftable && this.filter.Allows(def))
-                    {
-                        recipe.recipeUsers = previous.recipeUsers.ListFullCopyOrNull<ThingDef>();
-                    }
-                    previous.recipeUsers.ForEach(delegate(ThingDef user)
-                    {
-                        user.RecacheRecipes(true);
-                    });
+                    def.label
+                }));
+                recipe.recipeUsers.Clear();
+                if (shouldBeCraftable && this.filter.Allows(def))
+                {
+                    recipe.recipeUsers = previous.recipeUsers.ListFullCopyOrNull<ThingDef>();
                 }
+                previous.recipeUsers.ForEach(delegate(ThingDef user)
+                {
+                    user.RecacheRecipes(true);
+                });
             }
         }
 
         public void ApplyWeaponDisplacement()
         {
-            using (IEnumerator<ThingDef> enumerator = this.Props.fixedIngredientFilter.AllowedThingDefs.GetEnumerator())
+            foreach (ThingDef def in this.Props.fixedIngredientFilter.AllowedThingDefs)
             {
-                while (enumerator.MoveNext())
+                DefPreviousProperties previous = DefPropertyCaching.GetNamed(def.defName);
+                if (this.filter.Allows(def))
                 {
-                    ThingDef def = enumerator.Current;
-                    DefPreviousProperties previous = DefPropertyCaching.GetNamed(def.defName);
-                    if (this.filter.Allows(def))
+                    def.tradeability = previous.tradeability;
+                    def.canBeSpawningInventory = previous.canBeSpawningInventory;
+                    def.destroyOnDrop = previous.destroyOnDrop;
+                    def.isSaveable = previous.isSaveable;
+                    def.menuHidden = previous.menuHidden;
+                    def.equipmentType = previous.equipmentType;
+                    def.smeltProducts = previous.smeltProducts.ListFullCopyOrNull<ThingCount>();
+                }
+                else
+                {
+                    def.canBeSpawningInventory = false;
+                    def.destroyOnDrop = (this.removeInactive || previous.destroyOnDrop);
+                    def.isSaveable = (!this.removeInactive && previous.isSaveable);
+                    def.menuHidden = (this.removeInactive || previous.menuHidden);
+                    def.equipmentType = (this.removeInactive ? EquipmentType.None : previous.equipmentType);
+                    if (this.removeInactive)
                     {
-                        def.tradeability = previous.tradeability;
-                        def.canBeSpawningInventory = previous.canBeSpawningInventory;
-                        def.destroyOnDrop = previous.destroyOnDrop;
-                        def.isSaveable = previous.isSaveable;
-                        def.menuHidden = previous.menuHidden;
-                        def.equipmentType = previous.equipmentType;
-                        def.smeltProducts = previous.smeltProducts.ListFullCopyOrNull<ThingCount>();
+                        def.tradeability = Tradeability.None;
+                        def.smeltProducts.Clear();
                     }
                     else
                     {
-                        def.canBeSpawningInventory = false;
-                        def.destroyOnDrop = (this.removeInactive || previous.destroyOnDrop);
-                        def.isSaveable = (!this.removeInactive && previous.isSaveable);
-                        def.menuHidden = (this.removeInactive || previous.menuHidden);
-                        def.equipmentType = (this.removeInactive ? EquipmentType.None : previous.equipmentType);
-                        if (this.removeInactive)
-                        {
-                            def.tradeability = Tradeability.None;
-                            def.smeltProducts.Clear();
-                        }
-                        else
-                        {
-                            def.tradeability = ((previous.tradeability > Tradeability.Sellable) ? Tradeability.Sellable : previous.tradeability);
-                            def.smeltProducts = previous.smeltProducts.ListFullCopyOrNull<ThingCount>();
-                        }
+                        def.tradeability = ((previous.tradeability > Tradeability.Sellable) ? Tradeability.Sellable : previous.tradeability);
+                        def.smeltProducts = previous.smeltProducts.ListFullCopyOrNull<ThingCount>();
                     }
                 }
             }
@@ -314,18 +290,14 @@ select def).GetEnumerator())
             if (Widgets.TextButton(buttonRect, this.selectedTranslation.Label.CapitalizeFirst(), true, false))
             {
                 List<FloatMenuOption> list = new List<FloatMenuOption>();
-                using (List<TranslationOption>.Enumerator enumerator = this.Props.keyedTranslationsFirstIsDefault.GetEnumerator())
+                foreach (TranslationOption localOption in this.Props.keyedTranslationsFirstIsDefault)
                 {
-                    while (enumerator.MoveNext())
+                    FloatMenuOption item = new FloatMenuOption(localOption.Label.CapitalizeFirst(), delegate
                     {
-                        TranslationOption localOption = enumerator.Current;
-                        FloatMenuOption item = new FloatMenuOption(localOption.Label.CapitalizeFirst(), delegate
-                        {
-                            this.selectedTranslation = localOption;
-                            InjectionManager.ApplyTranslations(localOption);
-                        }, MenuOptionPriority.Medium, null, null);
-                        list.Add(item);
-                    }
+                        this.selectedTranslation = localOption;
+                        InjectionManager.ApplyTranslations(localOption);
+                    }, MenuOptionPriority.Medium, null, null);
+                    list.Add(item);
                 }
                 Find.WindowStack.Add(new FloatMenu(list, false));
             }
