@@ -87,7 +87,7 @@ namespace GunModMCM
             if (!InjectionManager.modsCategorized)
             {
                 foreach (ThingDef thingDef in from def in DefDatabase<ThingDef>.AllDefs
-                                              where !def.weaponTags.NullOrEmpty<string>() && def.weaponTags.Any((string tag) => tag.Contains("GunModMCM_"))
+                                              where !def.weaponTags.NullOrEmpty() && def.weaponTags.Any((string tag) => tag.Contains("GunModMCM_"))
                                               select def)
                 {
                     foreach (string categoryName in from tag in thingDef.weaponTags
@@ -196,19 +196,16 @@ namespace GunModMCM
         public void ApplyCraftability(bool shouldBeCraftable)
         {
             foreach (ThingDef def in from def in this.Props.fixedIngredientFilter.AllowedThingDefs
-                                     where !def.recipeMaker.recipeUsers.NullOrEmpty<ThingDef>()
+                                     where !def.recipeMaker.recipeUsers.NullOrEmpty()
                                      select def)
             {
                 DefPreviousProperties previous = DefPropertyCaching.GetNamed(def.defName);
                 RecipeDef recipe = DefDatabase<RecipeDef>.GetNamed("Make_" + def.defName, false);
-                InjectionManager.UpdateLabel(recipe, Translator.Translate("RecipeMake", new object[]
-                {
-                    def.label
-                }));
+                InjectionManager.UpdateLabel(recipe, Translator.Translate("RecipeMake", def.label));
                 recipe.recipeUsers.Clear();
                 if (shouldBeCraftable && this.filter.Allows(def))
                 {
-                    recipe.recipeUsers = previous.recipeUsers.ListFullCopyOrNull<ThingDef>();
+                    recipe.recipeUsers = previous.recipeUsers.ListFullCopyOrNull();
                 }
                 previous.recipeUsers.ForEach(delegate(ThingDef user)
                 {
@@ -230,7 +227,7 @@ namespace GunModMCM
                     def.isSaveable = previous.isSaveable;
                     def.menuHidden = previous.menuHidden;
                     def.equipmentType = previous.equipmentType;
-                    def.smeltProducts = previous.smeltProducts.ListFullCopyOrNull<ThingCount>();
+                    def.smeltProducts = previous.smeltProducts.ListFullCopyOrNull();
                 }
                 else
                 {
@@ -247,7 +244,7 @@ namespace GunModMCM
                     else
                     {
                         def.tradeability = ((previous.tradeability > Tradeability.Sellable) ? Tradeability.Sellable : previous.tradeability);
-                        def.smeltProducts = previous.smeltProducts.ListFullCopyOrNull<ThingCount>();
+                        def.smeltProducts = previous.smeltProducts.ListFullCopyOrNull();
                     }
                 }
             }
@@ -323,11 +320,11 @@ namespace GunModMCM
 
         public override void ExposeData()
         {
-            Scribe_Deep.LookDeep<ThingFilter>(ref this.filter, "filter", new object[0]);
+            Scribe_Deep.LookDeep<ThingFilter>(ref this.filter, "filter");
             Scribe_Values.LookValue<bool>(ref this.removeInactive, "removeInactive", false, false);
             Scribe_Values.LookValue<bool>(ref this.canBeCrafted, "canBeCrafted", true, false);
             Scribe_Values.LookValue<bool>(ref this.categorize, "categorize", true, false);
-            Scribe_Deep.LookDeep<TranslationOption>(ref this.selectedTranslation, "selectedTranslation", new object[0]);
+            Scribe_Deep.LookDeep<TranslationOption>(ref this.selectedTranslation, "selectedTranslation");
             if (Scribe.mode == LoadSaveMode.LoadingVars)
             {
                 InjectionManager.ApplyTranslations(this.selectedTranslation);
@@ -351,7 +348,7 @@ namespace GunModMCM
                 DefPropertyCaching.PrepareFor(this.Props.fixedIngredientFilter);
                 this.filter.CopyFrom(this.Props.defaultIngredientFilter);
                 this.filter.ResolveExtension();
-                this.selectedTranslation = this.Props.keyedTranslationsFirstIsDefault.FirstOrDefault<TranslationOption>();
+                this.selectedTranslation = this.Props.keyedTranslationsFirstIsDefault.FirstOrDefault();
                 InjectionManager.ApplyTranslations(this.selectedTranslation);
                 this.ApplyCraftability(this.canBeCrafted);
                 InjectionManager.ToggleCategorization(this.categorize, true);
@@ -568,8 +565,8 @@ namespace GunModMCM
 			this.menuHidden = def.menuHidden;
 			this.tradeability = def.tradeability.DeepCopy();
 			this.equipmentType = def.equipmentType.DeepCopy();
-			this.smeltProducts = def.smeltProducts.ListFullCopyOrNull<ThingCount>();
-			this.recipeUsers = def.recipeMaker.recipeUsers.ListFullCopyOrNull<ThingDef>();
+			this.smeltProducts = def.smeltProducts.ListFullCopyOrNull();
+			this.recipeUsers = def.recipeMaker.recipeUsers.ListFullCopyOrNull();
 		}
 	}
 	public static class DefPropertyCaching
@@ -580,7 +577,7 @@ namespace GunModMCM
 		{
 			return (from x in AllProperties
 where x.defName == defName
-select x).FirstOrDefault<DefPreviousProperties>();
+select x).FirstOrDefault();
 		}
 
 		public static void PrepareFor(ThingFilter filter)
