@@ -23,8 +23,7 @@ namespace SmokeTrails
 
         private Vector3 PreviousPosition(float i)
         {
-            Vector3 vector = (this.destination - this.origin) * (float)(1.0 - ((double)this.ticksToImpact - (double)i) / (double)base.StartingTicksToImpact);
-            return this.origin + vector + Vector3.up * def.Altitude;
+            return this.origin + (this.destination - this.origin) * (float)(1.0 - (this.ticksToImpact - (double)i) / base.StartingTicksToImpact) + Vector3.up * def.Altitude;
         }
 
         public override void Tick()
@@ -35,9 +34,9 @@ namespace SmokeTrails
             if (this.ticksToImpact > this.ticksToSmokeEnd  && this.ticksToImpact <= this.ticksToSmokeStart)
             {
                 if (this.ticksToImpact >= this.ticksToApex)
-                    MoteThrower.ThrowSmoke(this.PreviousPosition(Rand.Range(1.5f, 2.5f)), this.smokeIntensityRange.LerpThroughRange(1f - (float)((double)(this.ticksToImpact - this.ticksToApex) * 1.0 / (this.ticksToSmokeStart - (double)this.ticksToApex))));
+                    MoteThrower.ThrowSmoke(this.PreviousPosition(Rand.Range(1.5f, 2.5f)), this.smokeIntensityRange.LerpThroughRange(1f - (float)(this.ticksToImpact - this.ticksToApex) / (this.ticksToSmokeStart - this.ticksToApex)));
                 else
-                    MoteThrower.ThrowSmoke(this.PreviousPosition(Rand.Range(1.5f, 2.5f)), this.smokeIntensityRange.LerpThroughRange((float)((double)(this.ticksToImpact - this.ticksToSmokeEnd) * 1.0 / (this.ticksToApex - (double)this.ticksToSmokeEnd))));
+                    MoteThrower.ThrowSmoke(this.PreviousPosition(Rand.Range(1.5f, 2.5f)), this.smokeIntensityRange.LerpThroughRange((float)(this.ticksToImpact - this.ticksToSmokeEnd) / (this.ticksToApex - this.ticksToSmokeEnd)));
             }
         }
     }
