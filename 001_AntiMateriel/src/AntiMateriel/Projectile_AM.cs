@@ -25,7 +25,7 @@ namespace AntiMateriel
 			AntiMateriel.ProjectileProperties props = def.projectile as ProjectileProperties;
 			if (props != null && hitThing != null && !hitThing.Destroyed && hitThing is Building)
 			{
-				hitThing.TakeDamage(new DamageInfo(def.projectile.damageDef, props.damageAmountAntiMateriel, launcher, ExactRotation.eulerAngles.y, default(BodyPartDamageInfo?), equipmentDef));
+				hitThing.TakeDamage(new DamageInfo(def.projectile.damageDef, props.damageAmountAntiMateriel, launcher, ExactRotation.eulerAngles.y, null, equipmentDef));
 			}
 		}
 	}
