@@ -266,7 +266,7 @@ namespace GunModMCM
             Rect categorizeRect = new Rect(0f, curY, rect.width, 24f);
             UIWrapper.DoCheckbox(categorizeRect, ref this.categorize, Props.categorizeKey, Props.categorizeDescriptionKey, delegate(bool toggle)
             {
-                InjectionManager.ToggleCategorization(toggle, false);
+                InjectionManager.ToggleCategorization(toggle);
             });
             curY += categorizeRect.height;
             curY += 24f;
@@ -314,7 +314,7 @@ namespace GunModMCM
         {
             InjectionManager.ApplyTranslations(this.selectedTranslation);
             this.ApplyWeaponDisplacement();
-            InjectionManager.ToggleCategorization(this.categorize, false);
+            InjectionManager.ToggleCategorization(this.categorize);
             this.ApplyCraftability(this.canBeCrafted);
         }
 
@@ -329,7 +329,7 @@ namespace GunModMCM
             {
                 InjectionManager.ApplyTranslations(this.selectedTranslation);
                 this.ApplyCraftability(this.canBeCrafted);
-                InjectionManager.ToggleCategorization(this.categorize, false);
+                InjectionManager.ToggleCategorization(this.categorize);
                 this.ApplyWeaponDisplacement();
             }
         }
