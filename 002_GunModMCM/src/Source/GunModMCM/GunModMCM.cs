@@ -576,8 +576,8 @@ namespace GunModMCM
 		public static DefPreviousProperties GetNamed(string defName)
 		{
 			return (from x in AllProperties
-where x.defName == defName
-select x).FirstOrDefault();
+			        where x.defName == defName
+			        select x).FirstOrDefault();
 		}
 
 		public static void PrepareFor(ThingFilter filter)
